@@ -12,6 +12,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Web.Http;
+using FisTip = PetekKernel.FisTip;
 
 namespace ellefen.Controllers
 {

@@ -12,6 +12,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Web.Http;
+using FisTip = ellefen.Models.FisTip;
 
 namespace ellefen.Controllers
 {
@@ -137,7 +138,7 @@ namespace ellefen.Controllers
         }
 
         [Route("get-tanim")]
-        public MobileResult GetTanimListe(string tipi)
+        public MobileResult GetTanimListe(string tipi = null)
         {
             if (string.IsNullOrEmpty(tipi))
             {
