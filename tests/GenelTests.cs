@@ -18,7 +18,7 @@ public class GenelTests
     }
 
     [Fact]
-    public async Task Control_succeeds_for_the_company_and_fails_for_a_missing_database()
+    public async Task Control_succeeds_for_the_company_and_a_missing_or_pos_database_fails()
     {
         s.Sql("insert into tb_param (kullanicino, saticino) values (7, 3)");
         foreach (var yol in new[] { "vallavex-m/control", "yonetici/control" })
@@ -28,6 +28,10 @@ public class GenelTests
             Assert.False(hata.Ok());
             Assert.Contains("yok_firma", hata.Mesaj());
         }
+        s.Sql("insert into tb_pos (posno, baglanti) values (61, 'Data Source=127.0.0.1,14330;Initial Catalog=pos_yok;User ID=sa;Password=x;')");
+        var pos = await s.Json("vallavex-m/get-banka", posno: "61");
+        Assert.False(pos.Ok());
+        Assert.Contains("pos_yok", pos.Mesaj());
     }
 
     [Fact]

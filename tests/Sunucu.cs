@@ -65,18 +65,19 @@ public sealed class Sunucu : IDisposable
         return cmd.ExecuteScalar();
     }
 
-    public Task<HttpResponseMessage> Istek(string yol, string data = "ornek", string kno = null, object govde = null)
+    public Task<HttpResponseMessage> Istek(string yol, string data = "ornek", string kno = null, object govde = null, string posno = null)
     {
         var m = new HttpRequestMessage(govde == null ? HttpMethod.Get : HttpMethod.Post, yol);
         if (data != null) m.Headers.Add("data", data);
         if (kno != null) m.Headers.Add("kno", kno);
+        if (posno != null) m.Headers.Add("posno", posno);
         if (govde != null) m.Content = new StringContent(JsonSerializer.Serialize(govde), Encoding.UTF8, "application/json");
         return http.SendAsync(m);
     }
 
-    public async Task<JsonElement> Json(string yol, string data = "ornek", string kno = null, object govde = null)
+    public async Task<JsonElement> Json(string yol, string data = "ornek", string kno = null, object govde = null, string posno = null)
     {
-        var r = await Istek(yol, data, kno, govde);
+        var r = await Istek(yol, data, kno, govde, posno);
         return JsonDocument.Parse(await r.Content.ReadAsStringAsync()).RootElement;
     }
 
