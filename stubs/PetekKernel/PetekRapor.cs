@@ -7,26 +7,20 @@ using System.IO;
 
 namespace PetekKernel.PetekRapor
 {
-    public enum DegerIsle { Esit, Benzer }
+    public enum DegerIsle { Esit }
 
-    public enum DegerTip { Metin, Sayi }
+    public enum DegerTip { Metin }
 
-    // Where LIKE's % goes for DegerIsle.Benzer: Sonuna = "value%" (starts with), Basina = "%value".
-    public enum DegerYon { Sonuna, Basina }
+    public enum DegerYon { Sonuna }
 
+    // The only condition the callers build: a text value, equal (the kinds are kept for their signature).
     public class Kosul
     {
         public object deger;
-        public DegerIsle isle;
-        public DegerTip tip;
-        public DegerYon yon;
 
         public Kosul(object deger, DegerIsle isle, DegerTip tip, DegerYon yon)
         {
             this.deger = deger;
-            this.isle = isle;
-            this.tip = tip;
-            this.yon = yon;
         }
     }
 
@@ -40,7 +34,6 @@ namespace PetekKernel.PetekRapor
 
         private readonly string ad;
         private readonly string alan;
-        private readonly Kosul k;
         public List<SqlParameter> KosulParams = new List<SqlParameter>();
 
         public GetKosul(string ad, Kosul k)
@@ -48,11 +41,7 @@ namespace PetekKernel.PetekRapor
             if (!Alanlar.TryGetValue(ad, out alan))
                 throw new ArgumentException("Bilinmeyen koşul: " + ad);
             this.ad = ad;
-            this.k = k;
-            object deger = k.tip == DegerTip.Sayi ? (object)Convert.ToDouble(k.deger) : Convert.ToString(k.deger);
-            if (k.isle == DegerIsle.Benzer)
-                deger = k.yon == DegerYon.Sonuna ? deger + "%" : "%" + deger;
-            KosulParams.Add(new SqlParameter("@" + ad, deger));
+            KosulParams.Add(new SqlParameter("@" + ad, Convert.ToString(k.deger)));
         }
 
         // Extra column for the report's main row: which column is filtered (no user value).
@@ -71,7 +60,7 @@ namespace PetekKernel.PetekRapor
         {
             if (ad != this.ad)
                 return "";
-            return " AND " + (sade ? "" : "c.") + alan + (k.isle == DegerIsle.Esit ? " = @" : " LIKE @") + ad;
+            return " AND " + (sade ? "" : "c.") + alan + " = @" + ad;
         }
     }
 

@@ -218,8 +218,7 @@ class Oturum
         }
         catch (Exception e)
         {
-            Program.Log("error: " + e.Message);
-            w.Hata(50000, 16, e.Message);
+            Hata(w, e);
             return false;
         }
     }
@@ -245,8 +244,7 @@ class Oturum
         }
         catch (Exception e)
         {
-            Program.Log("error: " + e.Message);
-            w.Hata(50000, 16, e.Message);
+            Hata(w, e);
             w.Done(0xFE, 2, 0xE0, 0);
             return;
         }
@@ -277,8 +275,7 @@ class Oturum
             }
             catch (Exception e)
             {
-                Program.Log("error: " + e.Message);
-                w.Hata(50000, 16, e.Message);
+                Hata(w, e);
                 tamam = false;
             }
         }
@@ -309,11 +306,11 @@ class Oturum
     // sp_sonfisno: the next document number of a POS and document type (returned as status).
     int SonFisNo(long? posno, long? tipi, bool guncelle)
     {
-        var p = new (string, object)[] { ("@posno", posno), ("@tipi", tipi), ("@fisno", null) };
-        p[2].Item2 = (TdsYazici.Tamsayi(Deger("select fisno from tb_sonfis where posno=@posno and tipi=@tipi", p)) ?? 0) + 1;
+        long fisno = (TdsYazici.Tamsayi(Deger("select fisno from tb_sonfis where posno=@posno and tipi=@tipi", ("@posno", posno), ("@tipi", tipi))) ?? 0) + 1;
+        var p = new (string, object)[] { ("@posno", posno), ("@tipi", tipi), ("@fisno", fisno) };
         if (guncelle && Sql("update tb_sonfis set fisno=@fisno where posno=@posno and tipi=@tipi", p) == 0)
             Sql("insert into tb_sonfis (posno, tipi, fisno) values (@posno, @tipi, @fisno)", p);
-        return (int)(long)p[2].Item2;
+        return (int)fisno;
     }
 
     // Transaction manager request: 5 begin, 7 commit, 8 rollback (each may begin a new one).
@@ -339,8 +336,7 @@ class Oturum
         }
         catch (Exception e)
         {
-            Program.Log("error: " + e.Message);
-            w.Hata(50000, 16, e.Message);
+            Hata(w, e);
             w.Done(0xFD, 2, 0, 0);
         }
     }
@@ -351,6 +347,13 @@ class Oturum
         Sql("BEGIN IMMEDIATE");
         islemNo = Interlocked.Increment(ref islemSayaci);
         w.EnvChange(8, BitConverter.GetBytes(islemNo), new byte[0]);
+    }
+
+    // A failed statement: logged, and sent as a TDS error so that SqlClient throws SqlException.
+    static void Hata(TdsYazici w, Exception e)
+    {
+        Program.Log("error: " + e.Message);
+        w.Hata(50000, 16, e.Message);
     }
 
     bool IslemVar() => SQLitePCL.raw.sqlite3_get_autocommit(db.Handle) == 0;
