@@ -68,6 +68,7 @@ public class BelgeTests
         Assert.Contains("BLG1501", PdfMetni("ekstre1501.pdf"));
 
         var yok = await s.Json("vallavex-m/pdf/cari-ekstre?cariKodu=YOK1501&tasarimTip=1&pdfAdi=ekstre1502");
+        Assert.False(yok.Ok());
         Assert.Equal(System.Text.Json.JsonValueKind.Null, yok.Data().ValueKind);
         Assert.False(File.Exists(s.Pdf("ekstre1502.pdf")));
     }

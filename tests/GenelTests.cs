@@ -27,6 +27,7 @@ public class GenelTests
             var hata = await s.Json(yol, data: "yok_firma", kno: "7");
             Assert.False(hata.Ok());
             Assert.Contains("yok_firma", hata.Mesaj());
+            Assert.False((await s.Json(yol, data: "sistem")).Ok());
         }
         s.Sql("insert into tb_pos (posno, baglanti) values (61, 'Data Source=127.0.0.1,14330;Initial Catalog=pos_yok;User ID=sa;Password=x;')");
         var pos = await s.Json("vallavex-m/get-banka", posno: "61");

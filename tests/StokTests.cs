@@ -103,7 +103,7 @@ public class StokTests
     }
 
     [Fact]
-    public async Task Stock_save_refuses_a_taken_or_missing_barcode()
+    public async Task Stock_save_refuses_a_taken_or_missing_barcode_and_a_card_without_a_type_1_price()
     {
         s.Sql("insert into tb_barkod (barkodu, refno) values ('8690006101', 6101)");
         var alinmis = await s.Json("vallavex-m/add-stok", govde: new
@@ -119,5 +119,16 @@ public class StokTests
         var eksik = await s.Json("vallavex-m/add-stok", govde: new { Barkod = "", Stok = new { stok_adi = "barkodsuz" } });
         Assert.False(eksik.Ok());
         Assert.Contains("barkod girmeniz", eksik.Mesaj());
+
+        var sayac = s.Deger("select refno from tb_sonref where tablo = 461");
+        var fiyatsiz = await s.Json("vallavex-m/add-stok", govde: new
+        {
+            Barkod = "8690006102",
+            Stok = new { stok_adi = "fiyatsiz", aktif_birim = 1 },
+            StokFiyatListe = new[] { new { fiyatno = 1, fiyat = 1.0, fiyat_tip = 2 } }
+        });
+        Assert.False(fiyatsiz.Ok());
+        Assert.Contains("fiyat tipi 1", fiyatsiz.Mesaj());
+        Assert.Equal(sayac, s.Deger("select refno from tb_sonref where tablo = 461"));
     }
 }

@@ -15,6 +15,7 @@ namespace ellefen.Controllers
     {
         public string Message { get; set; }
         public string VallavexFirma { get; set; }
+        public string[] VallavexFirmalar { get; set; }
         public string VallavexIp { get; set; }
 
         public string DefaultConnectionString { get; set; }
@@ -29,7 +30,8 @@ namespace ellefen.Controllers
         public void LoadIni(string yol)
         {
             string firma = ReadIni.IniReadValue(yol, "connect", "vallavex_firmalar");
-            VallavexFirma = firma.Split(',')[0];
+            VallavexFirmalar = firma.Split(',');
+            VallavexFirma = VallavexFirmalar[0];
             VallavexIp = ReadIni.IniReadValue(yol, "connect", "vallavex_ip");
             DefaultConnectionString = ReadIni.IniReadValue(yol, "connect", "baglanti");
         }
@@ -107,6 +109,10 @@ namespace ellefen.Controllers
                 var w_data = Request.Headers.GetValues("data").First();
                 if (!string.IsNullOrEmpty(w_data))
                 {
+                    if (!VallavexFirmalar.Contains(w_data, StringComparer.OrdinalIgnoreCase))
+                    {
+                        throw new Exception("'" + w_data + "' firması tanımlı değil.");
+                    }
                     var builder = new SqlConnectionStringBuilder(DefaultConnectionString);
                     builder.InitialCatalog = w_data;
                     return new SqlConnection(builder.ConnectionString);
@@ -116,7 +122,7 @@ namespace ellefen.Controllers
         }
         public string GetDataName(HttpRequestMessage Request)
         {
-            string res = "";
+            string res = VallavexFirma;
 
             if (Request.Headers.Contains("data"))
             {
@@ -201,8 +207,10 @@ namespace ellefen.Controllers
         }
         public int GetSonRef(SqlTransaction trs, Tablo t)
         {
-            int su_an = dbCon.Query<int>(string.Format("select coalesce(refno,0) from tb_sonref where tablo={0}", ((int)t)), null, transaction: trs).FirstOrDefault() + 1;
-            dbCon.Execute(string.Format("update tb_sonref set refno={0} where tablo={1}", su_an, ((int)t)), null, transaction: trs);
+            // The update comes first and holds the counter row until the transaction ends, so a
+            // concurrent transaction waits for it and then reads the next number.
+            dbCon.Execute("update tb_sonref set refno=coalesce(refno,0)+1 where tablo=@tablo", new { tablo = (int)t }, transaction: trs);
+            int su_an = dbCon.Query<int>("select refno from tb_sonref where tablo=@tablo", new { tablo = (int)t }, transaction: trs).FirstOrDefault();
             return su_an;
         }
 

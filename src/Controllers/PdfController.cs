@@ -25,6 +25,7 @@ namespace ellefen.Controllers
             MobileResult MR = new MobileResult();
             try
             {
+                Load(Request);
                 string dataName = GetDataName(Request);
                 Sirket sen = WsBaglanFirma(dataName, 1);
                 DataTableM tbE = new DataTableM(sen);
@@ -33,7 +34,7 @@ namespace ellefen.Controllers
                 string frxAdi = ConvertF.GetFrxYol((TasarimTip)tasarimTip);
                 frxAdi = sen.AnaDizin + frxAdi;
 
-                if (!string.IsNullOrEmpty(frxAdi) && tbE.KayitVar)
+                if (!string.IsNullOrEmpty(frxAdi) && tbE.KayitVar && pdfAdi?.Split('\\', '/').Contains("..") != true)
                 {
                     FastReport.Report fxRapor = new FastReport.Report();
                     DataSet dRapor = new DataSet();
@@ -86,6 +87,11 @@ namespace ellefen.Controllers
                     MR.IsSuccess = true;
                     MR.Data = new { pdf = pdfAdi + ".pdf" };
                 }
+                else
+                {
+                    MR.IsSuccess = false;
+                    MR.Message = tbE.KayitVar ? "Geçersiz pdf adı." : "Cari kaydı bulunamadı.";
+                }
             }
             catch (Exception x)
             {
@@ -101,7 +107,7 @@ namespace ellefen.Controllers
         {
             string filePath = AppDomain.CurrentDomain.BaseDirectory + "bin\\pdf\\" + pdfAdi;
 
-            if (string.IsNullOrEmpty(filePath) || !File.Exists(filePath))
+            if (string.IsNullOrEmpty(filePath) || filePath.Split('\\', '/').Contains("..") || !File.Exists(filePath))
             {
                 throw new HttpResponseException(HttpStatusCode.NotFound);
             }
@@ -125,7 +131,7 @@ namespace ellefen.Controllers
             string dataName = GetDataName(Request);
             string filePath = AppDomain.CurrentDomain.BaseDirectory + "bin\\tasarim\\" + dataName + "\\" + tasarimAdi;
 
-            if (string.IsNullOrEmpty(dataName) || string.IsNullOrEmpty(filePath) || !File.Exists(filePath))
+            if (string.IsNullOrEmpty(dataName) || string.IsNullOrEmpty(filePath) || filePath.Split('\\', '/').Contains("..") || !File.Exists(filePath))
             {
                 throw new HttpResponseException(HttpStatusCode.NotFound);
             }
@@ -622,7 +628,7 @@ namespace ellefen.Controllers
             if (fxRapor.Dictionary.FindByName(key) == null)
             {
                 FastReport.Data.Parameter par1 = new FastReport.Data.Parameter(key);
-                par1.DataType = typeof(Double);
+                par1.DataType = typ;
                 par1.Value = val;
                 fxRapor.Dictionary.Parameters.Add(par1);
             }

@@ -436,8 +436,7 @@ GROUP BY d.subeno, d.stokno) as s WHERE RowNum >= {0} AND RowNum <= ({1})",
                                 var _barkod = StokRequest.Barkod;
                                 var _barkod_d = dbCon.Query<tb_barkod>("select * from tb_barkod where barkodu=@barkodu", new { barkodu = _barkod }, transaction: transaction, buffered: true).FirstOrDefault();
                                 // On create, a barcode that already exists is rejected, and stokno
-                                // stays 0, so no data is returned. The transaction still commits,
-                                // but nothing has been written.
+                                // stays 0, so no data is returned and nothing is written.
                                 if (_barkod_d == null)
                                 {
                                     barkod = StokRequest.Barkod;
@@ -468,9 +467,7 @@ GROUP BY d.subeno, d.stokno) as s WHERE RowNum >= {0} AND RowNum <= ({1})",
 
                                         // The card, barcode, unit and prices are inserted only
                                         // when a price row of type 1 gave a positive fiyatno.
-                                        // Otherwise nothing is inserted, yet stokno is already
-                                        // set, so the read-back below runs against a card that was
-                                        // never written.
+                                        // Otherwise nothing is inserted and stokno goes back to 0.
                                         if (_tb_barkod.fiyatno is not null && _tb_barkod.fiyatno > 0)
                                         {
                                             tb_stok_birim stok_birim = new()
@@ -495,6 +492,15 @@ GROUP BY d.subeno, d.stokno) as s WHERE RowNum >= {0} AND RowNum <= ({1})",
                                             _tb_stok_fiyat.ForEach(x => x.ekleyen = _tb_stok.ekleyen);
                                             dbCon.Insert(_tb_stok_fiyat, transaction: transaction);
                                         }
+                                        else
+                                        {
+                                            stokno = 0;
+                                        }
+                                    }
+                                    if (stokno == 0)
+                                    {
+                                        mobileResult.IsSuccess = false;
+                                        mobileResult.Message = "Üzgünüz, ancak ürün tanıtımı yapabilmemiz için fiyat tipi 1 olan bir fiyat girmeniz gerekmektedir. Lütfen fiyat bilgisini girerek tekrar deneyiniz.";
                                     }
                                 }
                                 else
@@ -528,9 +534,12 @@ GROUP BY d.subeno, d.stokno) as s WHERE RowNum >= {0} AND RowNum <= ({1})",
                             mobileResult.Message = "Üzgünüz, ancak ürün tanıtımı yapabilmemiz için bir barkod girmeniz gerekmektedir. Barkodsuz ürün tanıtımı yapılamamaktadır. Lütfen geçerli bir barkod girerek tekrar deneyiniz.";
                         }
 
-                        // Commit also runs on the validation-failure paths. Those paths have
-                        // written nothing, so only their message is returned.
-                        transaction.Commit();
+                        // Only a saved card commits. The failure paths roll back, so a refused
+                        // create also gives back the reference number and code it drew.
+                        if (mobileResult.IsSuccess)
+                            transaction.Commit();
+                        else
+                            transaction.Rollback();
                         dbCon.Close();
                         dbCon.Dispose();
                     }
@@ -826,6 +835,7 @@ ORDER BY tarih asc";
             }
             catch (Exception ex)
             {
+                ExFill(ex, mobileResult);
             }
             return mobileResult;
         }
@@ -973,6 +983,7 @@ WHERE tipi = @tipi AND fisno = @fisno ORDER BY sirano";
             }
             catch (Exception ex)
             {
+                ExFill(ex, mobileResult);
             }
             return mobileResult;
         }
