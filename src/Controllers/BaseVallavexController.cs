@@ -61,8 +61,7 @@ namespace ellefen.Controllers
 
             }
 
-            var y1 = GetConnectionString(Request);
-            DefaultFirmaConnectionString = y1?.ConnectionString;
+            DefaultFirmaConnectionString = GetConnection(Request)?.ConnectionString;
 
             if (ConvertF.IntX(w_posno) > 0)
             {
@@ -86,23 +85,23 @@ namespace ellefen.Controllers
 
             if(dbCon==null)
             {
-                dbCon = GetConnectionString(Request);
+                dbCon = GetConnection(Request);
             }
         }
 
         public Sirket WsBaglanFirma(string firma_kodu,int kullanicino=1)
         {
-            Sirket Sirket = new Sirket(BaglanY.Uygulama, firma_kodu);
-            Sirket.Baglan();
+            Sirket sirket = new Sirket(BaglanY.Uygulama, firma_kodu);
+            sirket.Baglan();
 
             P.VallavexFirma = firma_kodu;
             P.VallavexKullanici = "petek";
-            new P(Sirket).Getir(P.VallavexKullanici);
+            new P(sirket).Getir(P.VallavexKullanici);
 
-            return Sirket;
+            return sirket;
         }
 
-        SqlConnection GetConnectionString(HttpRequestMessage Request)
+        SqlConnection GetConnection(HttpRequestMessage Request)
         {
             if (Request.Headers.Contains("data"))
             {

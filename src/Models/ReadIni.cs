@@ -23,7 +23,7 @@ namespace ellefen.Models
             StringBuilder temp = new StringBuilder(255);
             // A missing file, section or key all give an empty string, and the return count is
             // ignored.
-            int i = GetPrivateProfileString(Section, Key, "", temp, 255, yol);
+            GetPrivateProfileString(Section, Key, "", temp, 255, yol);
             return temp.ToString();
 
         }
