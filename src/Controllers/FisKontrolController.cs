@@ -72,15 +72,14 @@ namespace ellefen.Controllers
 
                     Sirket sirket = WsBaglanFirma(firmaname);
                     int fisno = Convert.ToInt32(fis.bag_fisno);
-                    int fisTipi1 = Convert.ToInt32(fis.bag_tipi);
                     var k = new FisKey()
                     {
-                        tipi = (PetekKernel.FisTip)Convert.ToInt16(fisTipi1),
+                        tipi = (PetekKernel.FisTip)Convert.ToInt16(fis.bag_tipi),
                         yeni = false,
                         fisno = fisno
                     };
                     IrsaliyeTb tb = new IrsaliyeTb(sirket);
-                    StokFisRw rw = tb.Getir(k);
+                    tb.Getir(k);
                     if (tb.KayitVar)
                     {
                         MR.IsSuccess = true;
@@ -107,7 +106,7 @@ namespace ellefen.Controllers
 
         [HttpGet]
         [Route("banka-kontrol")]
-        public MobileResult BankaPdfOlustur(int tipi, string ettn)
+        public MobileResult BankaKontrol(int tipi, string ettn)
         {
             MobileResult MR = new MobileResult();
             try
@@ -121,16 +120,15 @@ namespace ellefen.Controllers
 
                     Sirket sirket = WsBaglanFirma(firmaname);
                     int fisno = Convert.ToInt32(fis.bag_fisno);
-                    int fisTipi1 = Convert.ToInt32(fis.bag_tipi);
                     var k = new FisKey()
                     {
-                        tipi = (PetekKernel.FisTip)Convert.ToInt16(fisTipi1),
+                        tipi = (PetekKernel.FisTip)Convert.ToInt16(fis.bag_tipi),
                         yeni = false,
                         fisno = fisno
                     };
 
                     BankaFisTb tb = new BankaFisTb(sirket,k);
-                    BankaFisRw rw = tb.Getir(k);
+                    tb.Getir(k);
                     if (tb.KayitVar)
                     {
                         MR.IsSuccess = true;
@@ -157,7 +155,7 @@ namespace ellefen.Controllers
 
         [HttpGet]
         [Route("kasa-kontrol")]
-        public MobileResult KasaPdfOlustur(int tipi, string ettn)
+        public MobileResult KasaKontrol(int tipi, string ettn)
         {
             MobileResult MR = new MobileResult();
             try
@@ -171,16 +169,15 @@ namespace ellefen.Controllers
 
                     Sirket sirket = WsBaglanFirma(firmaname);
                     int fisno = Convert.ToInt32(fis.bag_fisno);
-                    int fisTipi1 = Convert.ToInt32(fis.bag_tipi);
                     var k = new FisKey()
                     {
-                        tipi = (PetekKernel.FisTip)Convert.ToInt16(fisTipi1),
+                        tipi = (PetekKernel.FisTip)Convert.ToInt16(fis.bag_tipi),
                         yeni = false,
                         fisno = fisno
                     };
 
                     KasaFisTb tb = new KasaFisTb(sirket, k);
-                    KasaFisRw rw = tb.Getir(k);
+                    tb.Getir(k);
                     if (tb.KayitVar)
                     {
                         MR.IsSuccess = true;

@@ -126,7 +126,7 @@ namespace ellefen.Controllers
         }
 
         [Route("tasarim-goruntule"), HttpGet]
-        public HttpResponseMessage DownloadFrz(string tasarimAdi)
+        public HttpResponseMessage DownloadFrx(string tasarimAdi)
         {
             string dataName = GetDataName(Request);
             string filePath = AppDomain.CurrentDomain.BaseDirectory + "bin\\tasarim\\" + dataName + "\\" + tasarimAdi;
@@ -248,7 +248,7 @@ namespace ellefen.Controllers
                     int fTip = Convert.ToInt32(te_F.bag_tipi);
                     FisKey fKey = new FisKey { tipi = (FisTip)fTip, yeni = false, fisno = fisno };
                     IrsaliyeTb fBaslik = new IrsaliyeTb(sen);
-                    StokFisRw fr = fBaslik.Getir(fKey);
+                    fBaslik.Getir(fKey);
                     if (fBaslik.KayitVar)
                     {
                         CariTb CKart = new CariTb(sen);
@@ -326,7 +326,7 @@ namespace ellefen.Controllers
                     int fTip = Convert.ToInt32(te_F.bag_tipi);
                     FisKey fKey = new FisKey { tipi = (FisTip)fTip, yeni = false, fisno = fisno };
                     BankaFisTb fBaslik = new BankaFisTb(sen, fKey);
-                    BankaFisRw fr = fBaslik.Getir(fKey);
+                    fBaslik.Getir(fKey);
                     if (fBaslik.KayitVar)
                     {
                         CariTb CKart = new CariTb(sen);
@@ -367,7 +367,7 @@ namespace ellefen.Controllers
                     int fTip = Convert.ToInt32(te_F.bag_tipi);
                     FisKey fKey = new FisKey { tipi = (FisTip)fTip, yeni = false, fisno = fisno };
                     KasaFisTb fBaslik = new KasaFisTb(sen, fKey);
-                    KasaFisRw fr = fBaslik.Getir(fKey);
+                    fBaslik.Getir(fKey);
                     if (fBaslik.KayitVar)
                     {
                         CariTb CKart = new CariTb(sen);
@@ -401,7 +401,7 @@ namespace ellefen.Controllers
             if (page_0.Bands.Count < 1) return;
             GroupHeaderBand bnd = page_0.Bands[0] as GroupHeaderBand;
             while (bnd != null && bnd.NestedGroup != null) bnd = bnd.NestedGroup;
-            DataBand bnd2 = (bnd != null) ? (DataBand)bnd.Data : (DataBand)page_0.Bands[0];
+            DataBand bnd2 = (bnd != null) ? bnd.Data : (DataBand)page_0.Bands[0];
 
             if (sList.page != page_0.Name || sList.band != bnd2.Name)
                 return;
