@@ -29,7 +29,6 @@ namespace ellefen.Controllers
         public MobileResult Control()
         {
             MobileResult mobileResult = new MobileResult();
-            string stringControl = string.Empty;
             try
             {
                 base.Load(Request);
@@ -674,7 +673,7 @@ GROUP BY d.subeno, d.stokno) as s WHERE RowNum >= {0} AND RowNum <= ({1})",
                             refno = Cari.carino,
                             subeno = 0,
                             tanim = "Mobil Kart",
-                            tablo = 101, // CariAdres
+                            tablo = (short)Tablo.CariKart,
                         };
                         adres.adres1 = Cari.adres1?.ToUpper();
                         adres.sirano = 1;
@@ -993,7 +992,7 @@ WHERE tipi = @tipi AND fisno = @fisno ORDER BY sirano";
 
         [Route("fis-kayit")]
         [HttpPost]
-        public MobileResult StokKayit(List<te_fis_detay> Data)
+        public MobileResult FisKayit(List<te_fis_detay> Data)
         {
             MobileResult mobileResult = new MobileResult();
             try
@@ -1105,19 +1104,19 @@ WHERE tipi = @tipi AND fisno = @fisno ORDER BY sirano";
         /// <returns>Frx Listesi</returns>
         [Route("get-tasarim-liste")]
         [HttpGet]
-        public MobileResult GetTasarimYol(int klasorTip)
+        public MobileResult GetTasarimListe(int klasorTip)
         {
             MobileResult mobileResult = new MobileResult();
             try
             {
                 base.Load(Request);
                 var dataName = base.GetDataName(Request);
-                Sirket currentUser = WsBaglanFirma(dataName, 1);
+                Sirket sirket = WsBaglanFirma(dataName, 1);
 
                 // The design folder is the company's root directory followed by the sub-path
                 // mapped from the requested design type. Only .frx files directly in that folder
                 // are listed.
-                string dizin = currentUser.AnaDizin + ConvertF.GetFrxYol((TasarimTip)klasorTip);
+                string dizin = sirket.AnaDizin + ConvertF.GetFrxYol((TasarimTip)klasorTip);
                 string[] filePaths = Directory.GetFiles(dizin, "*.frx");
                 List<VallavexFrx> frxList = new();
                 foreach (string item in filePaths)
